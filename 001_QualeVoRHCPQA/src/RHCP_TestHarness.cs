@@ -638,7 +638,7 @@ namespace QualeVo.RHCP.QA
             ac.input.CommandCollective = 0.8f;
             yield return ResetYawAndSettle(ac, SettleSeconds);
             float arcadeYawRate = Mathf.Abs(ac.heli.BodyAngularRates.y) * Mathf.Rad2Deg;
-            bool compFlag = (ac.heli.AssistActivity & RHCP_AssistActivity.Comp) != 0;
+            bool compFlag = (ac.heli.AssistActivity & RHCP_AssistActivity.TorqueCompensation) != 0;
             AddInvariant(s, "arcadeTorqueComp", arcadeYawRate < 2f ? 1f : 0f, 1f, 0.5f);
             AddInvariant(s, "compFlagSet", compFlag ? 1f : 0f, 1f, 0.5f);
             Object.Destroy(ac.root.gameObject);
@@ -1455,7 +1455,7 @@ namespace QualeVo.RHCP.QA
                 // role.
                 typeof(RHCP_Rotor)
                     .GetField("rotorRole", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(tail, RHCP_RotorRole.TailRotor);
+                    .SetValue(tail, RHCP_RotorRole.Tail);
             }
 
             root.SetActive(true);
@@ -1536,7 +1536,7 @@ namespace QualeVo.RHCP.QA
                 f14Last = abs;
                 // The flag latches once the hold assist is seen on any tick of the measure window.
                 // It is cleared only at the start of the next hold.
-                if ((heli.AssistActivity & RHCP_AssistActivity.Hold) != 0) f14Flag = true;
+                if ((heli.AssistActivity & RHCP_AssistActivity.AttitudeLimit) != 0) f14Flag = true;
                 t += Time.fixedDeltaTime;
                 yield return new WaitForFixedUpdate();
             }
