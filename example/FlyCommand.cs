@@ -39,14 +39,15 @@ namespace RHCP.Example
             heli.OnRespawned += () => Log("respawn");
             heli.OnBoundaryEnter += zone => Log("boundary entered: " + zone.Type);
 
+            // Events are applied after the frame that reaches their time (so the scene has
+            // started before the first one) and take effect in the next frame.
             int next = 0;
             int frames = (int)Math.Round(end / Time.fixedDeltaTime);
-            for (int frame = 0; frame <= frames; frame++)
+            for (int frame = 1; frame <= frames; frame++)
             {
-                float now = frame * Time.fixedDeltaTime;
-                for (; next < actions.Count && actions[next].time <= now + 1e-4f; next++)
-                    Log(actions[next].text + (actions[next].apply(scene) ? "" : " (no such active object)"));
                 EngineHost.Step();
+                for (; next < actions.Count && actions[next].time <= Time.time + 1e-4f; next++)
+                    Log(actions[next].text + (actions[next].apply(scene) ? "" : " (no such active object)"));
                 if (frame % 25 == 0) Console.WriteLine(Screen(scene));
             }
             return 0;
