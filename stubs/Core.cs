@@ -21,10 +21,11 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
+        // A destroyed object equals null; two objects are otherwise equal only when they are one.
         public static bool operator ==(Object a, Object b)
         {
-            bool aNull = a is null || a.isDestroyed, bNull = b is null || b.isDestroyed;
-            if (aNull || bNull) return aNull && bNull;
+            if (a is null) return b is null || b.isDestroyed;
+            if (b is null) return a.isDestroyed;
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
@@ -86,8 +87,6 @@ namespace UnityEngine
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy =>
             activeSelfValue && !isDestroyed && (transformValue.parent == null || transformValue.parent.gameObject.activeInHierarchy);
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {
@@ -401,8 +400,7 @@ namespace UnityEngine
         private Quaternion localRotationValue = Quaternion.identity;
         private Vector3 localScaleValue = Vector3.one;
 
-        public Transform parent { get => parentValue; set => SetParent(value, true); }
-        public int childCount => children.Count;
+        public Transform parent => parentValue;
         public Transform GetChild(int index) => children[index];
 
         public virtual Vector3 localPosition { get => localPositionValue; set => localPositionValue = value; }

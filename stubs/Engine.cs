@@ -31,12 +31,12 @@ namespace UnityEngine
             Time.frameCount++;
             Time.unscaledDeltaTime = dt;
             Time.unscaledTime += dt;
-            Time.deltaTime = dt * Time.timeScale;
-            Time.time += Time.deltaTime;
+            Time.deltaTime = dt;
+            Time.time += dt;
             UnityEngine.InputSystem.InputSystem.Update();
 
             RunStarts();
-            accumulator += Time.deltaTime;
+            accumulator += dt;
             while (accumulator >= Time.fixedDeltaTime - 1e-6f)
             {
                 accumulator -= Time.fixedDeltaTime;
@@ -46,7 +46,7 @@ namespace UnityEngine
                 Physics.Simulate(Time.fixedDeltaTime);
                 Coroutine.ResumeFixed();
             }
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             RunStarts();
             SendAll("Update");
             Coroutine.ResumeNull();
@@ -118,14 +118,12 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
+        internal static int frameCount { get; set; }
 
         internal static void ResetState()
         {
             fixedDeltaTime = 0.02f;
             deltaTime = time = unscaledTime = unscaledDeltaTime = 0f;
-            timeScale = 1f;
             frameCount = 0;
         }
     }
@@ -328,9 +326,8 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples };
+            new AudioClip { name = name };
     }
 
     /// <summary>Particle system with no simulation or drawing: emission state, timings and Play.</summary>

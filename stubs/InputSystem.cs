@@ -76,7 +76,6 @@ namespace UnityEngine.InputSystem
     public abstract class InputDevice
     {
         internal readonly Dictionary<string, InputControl> controls = new Dictionary<string, InputControl>(StringComparer.OrdinalIgnoreCase);
-        public string name { get; internal set; }
         public bool enabled { get; internal set; } = true;
         internal string layout => GetType().Name;
 
@@ -214,7 +213,7 @@ namespace UnityEngine.InputSystem
 
         public static T AddDevice<T>() where T : InputDevice, new()
         {
-            var d = new T { name = typeof(T).Name };
+            var d = new T();
             deviceList.Add(d);
             d.MakeCurrent();
             return d;
@@ -260,7 +259,6 @@ namespace UnityEngine.InputSystem
         {
             if (onScreenDevices.TryGetValue(layout, out InputDevice d) && deviceList.Contains(d)) return d;
             d = layout == nameof(Keyboard) ? AddDevice<Keyboard>() : (InputDevice)AddDevice<Gamepad>();
-            d.name = "OnScreen" + layout;
             onScreenDevices[layout] = d;
             return d;
         }
@@ -294,7 +292,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         private readonly List<InputActionMap> maps = new List<InputActionMap>();
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
 
         public InputActionMap AddActionMap(string name)
         {
@@ -355,7 +352,7 @@ namespace UnityEngine.InputSystem
         public InputAction AddAction(string name, InputActionType type = default, string binding = null, string interactions = null,
             string processors = null, string groups = null, string expectedControlType = null)
         {
-            var action = new InputAction(name, type, expectedControlType, processors) { actionMap = this };
+            var action = new InputAction(name, processors);
             actions.Add(action);
             if (!string.IsNullOrEmpty(binding)) action.AddBinding(binding);
             return action;
@@ -386,19 +383,14 @@ namespace UnityEngine.InputSystem
         private readonly string actionProcessors;
         private bool pressedLastUpdate, pressedThisUpdate;
 
-        internal InputAction(string name, InputActionType type, string expectedControlType, string processors)
+        internal InputAction(string name, string processors)
         {
             this.name = name;
-            this.type = type;
-            this.expectedControlType = expectedControlType;
             actionProcessors = processors;
             InputSystem.actions.Add(this);
         }
 
         public string name { get; }
-        public InputActionType type { get; }
-        public string expectedControlType { get; }
-        public InputActionMap actionMap { get; internal set; }
         public bool enabled { get; private set; }
 
         public void Enable() => enabled = true;
@@ -407,7 +399,7 @@ namespace UnityEngine.InputSystem
         public InputActionSetupExtensions.BindingSyntax AddBinding(string path, string interactions = null, string processors = null, string groups = null)
         {
             bindings.Add(new Binding { path = path, processors = processors });
-            return new InputActionSetupExtensions.BindingSyntax(this);
+            return new InputActionSetupExtensions.BindingSyntax();
         }
 
         public InputActionSetupExtensions.CompositeSyntax AddCompositeBinding(string composite, string interactions = null, string processors = null)
@@ -535,11 +527,7 @@ namespace UnityEngine.InputSystem
 
     public static class InputActionSetupExtensions
     {
-        public readonly struct BindingSyntax
-        {
-            private readonly InputAction action;
-            internal BindingSyntax(InputAction action) { this.action = action; }
-        }
+        public readonly struct BindingSyntax { }
 
         public readonly struct CompositeSyntax
         {

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     [Flags]
@@ -184,20 +184,14 @@ namespace UnityEngine
 
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: accel += f; break;
-                case ForceMode.Impulse: linearVelocity += f / mass; break;
-                default: linearVelocity += f; break;
-            }
+            if (mode == ForceMode.Force) force += f;
+            else accel += f;
         }
 
         public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
         {
             if (mode == ForceMode.Force) torque += t;
-            else if (mode == ForceMode.Acceleration) angularAccel += t;
-            else angularVelocity += mode == ForceMode.Impulse ? ApplyInverseInertia(t) : t;
+            else angularAccel += t;
         }
 
         public void AddForceAtPosition(Vector3 f, Vector3 at, ForceMode mode = ForceMode.Force)

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     {
         private float fill = 1f;
         public Color color { get; set; } = Color.white;
-        public Sprite sprite { get; set; }
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         public RectTransform rectTransform => (RectTransform)transform;
     }
