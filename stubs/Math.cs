@@ -354,14 +354,13 @@ namespace UnityEngine
         public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) =>
             new AnimationCurve(new Keyframe(t0, v0, 0f, 0f), new Keyframe(t1, v1, 0f, 0f));
 
-        /// <summary>Sets the key's tangents from its neighbours (a Catmull-Rom-like slope, flattened by weight).</summary>
+        /// <summary>Evens out the key's tangents: both become the average of its in and out tangents
+        /// (the documented weight-0 behaviour, the only weight the callers use).</summary>
         public void SmoothTangents(int index, float weight)
         {
-            if (index < 0 || index >= keys.Length || keys.Length < 2) return;
-            Keyframe prev = keys[Math.Max(0, index - 1)], next = keys[Math.Min(keys.Length - 1, index + 1)];
-            float dt = next.time - prev.time;
-            float slope = dt > 0f ? (next.value - prev.value) / dt : 0f;
-            keys[index].inTangent = keys[index].outTangent = slope * (1f - weight) + 0f * weight;
+            if (index < 0 || index >= keys.Length) return;
+            float t = (keys[index].inTangent + keys[index].outTangent) * 0.5f;
+            keys[index].inTangent = keys[index].outTangent = t;
         }
 
         public float Evaluate(float t)

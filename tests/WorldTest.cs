@@ -10,12 +10,19 @@ using Xunit;
 namespace RHCP.Tests
 {
     /// <summary>Each test starts on an empty world in play mode.</summary>
-    public abstract class WorldTest
+    public abstract class WorldTest : System.IDisposable
     {
+        private string tempDir;
+
         protected WorldTest()
         {
             EngineHost.Reset();
             EngineHost.EnterPlayMode();
+        }
+
+        public void Dispose()
+        {
+            if (tempDir != null && System.IO.Directory.Exists(tempDir)) System.IO.Directory.Delete(tempDir, true);
         }
 
         protected static void Run(float seconds) => EngineHost.Run(seconds);
@@ -74,11 +81,11 @@ namespace RHCP.Tests
         }
 
         /// <summary>Report and baselines go to a fresh folder, away from the working tree.</summary>
-        protected static string UseTempDataPaths()
+        protected string UseTempDataPaths()
         {
-            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhcp-tests-" + System.Guid.NewGuid().ToString("N"));
-            EngineHost.SetDataPaths(System.IO.Path.Combine(dir, "Assets"), System.IO.Path.Combine(dir, "PersistentData"));
-            return dir;
+            tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhcp-tests-" + System.Guid.NewGuid().ToString("N"));
+            EngineHost.SetDataPaths(System.IO.Path.Combine(tempDir, "Assets"), System.IO.Path.Combine(tempDir, "PersistentData"));
+            return tempDir;
         }
 
         protected static RHCP_TestReport ReadReport(RHCP_TestHarness harness) =>
