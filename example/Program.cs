@@ -10,7 +10,7 @@ namespace RHCP.Example
             string command = args.Length > 0 ? args[0] : "";
             switch (command)
             {
-                case "qa":
+                case "qa" when args.Length < 2 || QaCommand.Modes.Contains(args[1]):
                     return QaCommand.Execute(args.Length > 1 ? args[1] : "all");
                 case "fly":
                     return FlyCommand.Execute(args.Skip(1).ToArray());

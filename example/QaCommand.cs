@@ -11,6 +11,8 @@ namespace RHCP.Example
         /// <summary>Upper bound on simulated time, far above the longest run.</summary>
         private const float MaxSeconds = 1800f;
 
+        public static readonly string[] Modes = { "all", "rebaseline", "input", "cameras", "cameralayers", "support", "attitude" };
+
         /// <summary>Starts the run and steps frames until the harness reports completion.</summary>
         public static RHCP_TestHarness Run(string mode)
         {
@@ -40,7 +42,7 @@ namespace RHCP.Example
                 Console.WriteLine("QA run did not complete within " + MaxSeconds + " s of play.");
                 return 1;
             }
-            Console.WriteLine("Report: " + harness.LastReportPath);
+            Console.WriteLine("Report: " + System.IO.Path.GetRelativePath(Environment.CurrentDirectory, harness.LastReportPath));
             var report = JsonUtility.FromJson<RHCP_TestReport>(System.IO.File.ReadAllText(harness.LastReportPath));
             foreach (RHCP_TestSuiteResult suite in report.suites)
             {

@@ -319,7 +319,7 @@ namespace RHCP.Tests
             Assert.Equal(new[] { "F-01", "F-03", "F-04", "F-05", "F-06", "F-07", "F-08", "F-09", "F-20", "F-10", "F-11",
                 "F-12", "F-13", "F-14", "F-15", "F-16", "F-17", "F-18", "F-19" }, report.suites.Select(s => s.id));
             Assert.Equal(1500f, report.mass);
-            Assert.All(report.suites, s => Assert.Contains(s.result, new[] { "PASS", "FAIL", "REGRESSED" }));
+            Assert.All(report.suites, s => Assert.Equal("PASS", s.result));
             string baselines = System.IO.Path.Combine(dir, "Docs", "qa", "baselines", "RHCP_BenchRig");
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(baselines, "F-01.json")));
             Assert.Equal("Bootstrap", report.suites[0].metrics.Single(m => m.name == "altDrift_m").source);

@@ -739,7 +739,8 @@ namespace QualeVo.RHCP.QA
             root.transform.position = new Vector3(-500, SpawnAltitude, -500);
             root.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 6f);
             var heli = root.AddComponent<RHCP_Helicopter>();
-            root.AddComponent<RHCP_Engine>();
+            var engine = root.AddComponent<RHCP_Engine>();
+            typeof(RHCP_Engine).GetField("startOnAwake", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(engine, false);
             var mgr = root.AddComponent<RHCP_InputManager>();
 
             var config = ScriptableObject.CreateInstance<RHCP_FlightConfig>();
