@@ -17,13 +17,18 @@ namespace RHCP.Example
 {
     /// <summary>
     /// The demo scene built in code, as a scene file would hold it, plus the host's devices:
-    /// a keyboard fed by key presses and pointer events sent to named UI objects.
+    /// a keyboard fed by key presses, a mouse fed every frame it moves, and pointer events sent
+    /// to named UI objects.
     /// Private serialized fields are set the way the scene would set them.
     /// </summary>
     public sealed class DemoScene
     {
         private readonly Dictionary<string, GameObject> named = new Dictionary<string, GameObject>();
         private readonly HashSet<Key> heldKeys = new HashSet<Key>();
+        private Vector2 mouseMove;
+        private float mouseScroll;
+        private bool rightButtonHeld, mouseChanged;
+        private readonly HashSet<string> dragsHeld = new HashSet<string>(); // each holds the left button, as a touch would
 
         public RHCP_Helicopter Helicopter { get; private set; }
         public RHCP_InputManager Input { get; private set; }
@@ -36,6 +41,7 @@ namespace RHCP.Example
         public RHCP_SettingsPanel SettingsPanel { get; private set; }
         public RHCP_MobileControls MobileControls { get; private set; }
         public Keyboard Keyboard { get; private set; }
+        public Mouse Mouse { get; private set; }
 
         /// <summary>The shipped actions asset, as the build output carries it.</summary>
         public static InputActionAsset LoadInputActions() =>
@@ -44,7 +50,7 @@ namespace RHCP.Example
 
         public static DemoScene Build()
         {
-            var scene = new DemoScene { Keyboard = InputSystem.AddDevice<Keyboard>() };
+            var scene = new DemoScene { Keyboard = InputSystem.AddDevice<Keyboard>(), Mouse = InputSystem.AddDevice<Mouse>() };
             scene.BuildWorld();
             scene.BuildHelicopter();
             scene.BuildCameraRig();
@@ -378,6 +384,40 @@ namespace RHCP.Example
             InputSystem.QueueStateEvent(Keyboard, new KeyboardState(keys));
         }
 
+        /// <summary>The mouse moves by <paramref name="perFrame"/> every frame from now on (zero stops it), with the right button held or not.</summary>
+        public void MoveMouse(Vector2 perFrame, bool rightButton)
+        {
+            mouseMove = perFrame;
+            rightButtonHeld = rightButton;
+            mouseChanged = true;
+        }
+
+        /// <summary>One frame of scroll.</summary>
+        public void Scroll(float amount)
+        {
+            mouseScroll = amount;
+            mouseChanged = true;
+        }
+
+        /// <summary>One frame: the mouse's state is queued first while it moves or has changed.</summary>
+        public void Step()
+        {
+            if (mouseChanged || mouseMove != Vector2.zero)
+            {
+                var state = new MouseState { delta = mouseMove, scroll = new Vector2(0f, mouseScroll) }
+                    .WithButton(MouseButton.Left, dragsHeld.Count > 0).WithButton(MouseButton.Right, rightButtonHeld);
+                InputSystem.QueueStateEvent(Mouse, state);
+                mouseScroll = 0f;
+                mouseChanged = false;
+            }
+            EngineHost.Step();
+        }
+
+        public void Run(float seconds)
+        {
+            for (int i = (int)Math.Round(seconds / Time.fixedDeltaTime); i > 0; i--) Step();
+        }
+
         /// <summary>Pointer enter, down, up, click and exit on an active object, as the event system sends them.</summary>
         public bool Click(string name)
         {
@@ -410,6 +450,7 @@ namespace RHCP.Example
             Send<IPointerDownHandler>(go, h => h.OnPointerDown(down));
             PointerEventData drag = PointerAt(go, localPoint);
             Send<IDragHandler>(go, h => h.OnDrag(drag));
+            mouseChanged |= dragsHeld.Add(name);
             return true;
         }
 
@@ -419,6 +460,7 @@ namespace RHCP.Example
             if (go == null) return;
             PointerEventData up = PointerAt(go, localPoint);
             Send<IPointerUpHandler>(go, h => h.OnPointerUp(up));
+            mouseChanged |= dragsHeld.Remove(name);
         }
 
         private static PointerEventData PointerAt(GameObject go, Vector2 local) =>

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 namespace RHCP.Example
 {
     /// <summary>
-    /// The `fly` command: builds the demo scene, applies timed key, click, slide and drag events,
+    /// The `fly` command: builds the demo scene, applies timed key, click, slide, drag and mouse events,
     /// and prints what happens plus, every half second, a line read off the HUD.
     /// </summary>
     public static class FlyCommand
@@ -45,7 +45,7 @@ namespace RHCP.Example
             int frames = (int)Math.Round(end / Time.fixedDeltaTime);
             for (int frame = 1; frame <= frames; frame++)
             {
-                EngineHost.Step();
+                scene.Step();
                 for (; next < actions.Count && actions[next].time <= Time.time + 1e-4f; next++)
                     Log(actions[next].text + (actions[next].apply(scene) ? "" : " (no such active object)"));
                 if (frame % 25 == 0) Console.WriteLine(Screen(scene));
@@ -55,7 +55,7 @@ namespace RHCP.Example
 
         private static void Log(string text) => Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "t={0,6:0.00}  {1}", Time.time, text));
 
-        /// <summary>Events: T:KEY, T-U:KEY, T:click:NAME, T:slide:NAME=V, T-U:drag:NAME=X,Y.</summary>
+        /// <summary>Events: T:KEY, T-U:KEY, T:click:NAME, T:slide:NAME=V, T-U:drag:NAME=X,Y, T-U:mouse:DX,DY, T-U:look:DX,DY, T:scroll:V.</summary>
         private static bool Parse(string arg, List<(float, string, Func<DemoScene, bool>)> actions)
         {
             string[] parts = arg.Split(':');
@@ -95,6 +95,24 @@ namespace RHCP.Example
                     actions.Add((stop.Value, "release " + kv[0], s => { s.DragEnd(kv[0], point); return true; }));
                     return true;
                 }
+                case "mouse":
+                case "look":
+                {
+                    string[] xy = target.Split(',');
+                    var delta = new Vector2(Num(xy[0]), xy.Length == 2 ? Num(xy[1]) : float.NaN);
+                    if (float.IsNaN(delta.x) || float.IsNaN(delta.y) || !stop.HasValue) return false;
+                    bool look = parts[1] == "look";
+                    actions.Add((start, parts[1] + " " + target, s => { s.MoveMouse(delta, look); return true; }));
+                    actions.Add((stop.Value, parts[1] + " stop", s => { s.MoveMouse(Vector2.zero, false); return true; }));
+                    return true;
+                }
+                case "scroll":
+                {
+                    float v = Num(target);
+                    if (float.IsNaN(v)) return false;
+                    actions.Add((start, "scroll " + target, s => { s.Scroll(v); return true; }));
+                    return true;
+                }
             }
             return false;
         }
@@ -112,14 +130,16 @@ namespace RHCP.Example
             if (s.Find("SettingsPanelRoot").activeSelf) panels.Add("settings");
             Vector2 dot = s.Get<RectTransform>("CyclicDot").anchoredPosition;
             float pedal = s.Get<Image>("PedalFillRight").fillAmount - s.Get<Image>("PedalFillLeft").fillAmount;
+            Transform cam = s.Find("CameraRig").transform;
             return string.Format(CultureInfo.InvariantCulture,
                 "t={0,6:0.00} | IAS {1} {2} | AGL {3} MSL {4} {5} | HDG {6} | VS {7} {8} | ENG {9} | NR {10}% TQ {11}% | LOW RPM {12} | " +
-                "CTRL col {17:0.00} ped {18:0.00} cyc ({19:0},{20:0}) | HUD {13} | CAM {14} | input {15} | panels {16}",
+                "CTRL col {17:0.00} ped {18:0.00} cyc ({19:0},{20:0}) | HUD {13} | CAM {14} hdg {21:000} dist {22:0.0} m | input {15} | panels {16}",
                 Time.time, T("AirspeedDigits"), T("AirspeedUnit"), T("AglDigits"), T("MslDigits"), T("AltitudeUnit"),
                 T("HeadingDigits"), T("VerticalSpeedDigits"), T("VerticalSpeedUnit"), T("EngineLabel"),
                 T("RotorRpmDigits"), T("TorqueDigits"), lowRpm ? "ON" : "off", s.Hud.VisibleGroups, s.Cameras.CurrentMode,
                 s.Helicopter.IsInputLocked ? "locked" : "live", panels.Count > 0 ? string.Join(",", panels) : "none",
-                s.Get<Image>("CollectiveFill").fillAmount * 2f - 1f, pedal, dot.x, dot.y);
+                s.Get<Image>("CollectiveFill").fillAmount * 2f - 1f, pedal, dot.x, dot.y,
+                cam.eulerAngles.y, Vector3.Distance(cam.position, s.Helicopter.transform.position));
         }
     }
 }

@@ -17,6 +17,7 @@ namespace RHCP.Example
                 default:
                     Console.WriteLine("usage: qa [all|rebaseline|input|cameras|cameralayers|support|attitude]");
                     Console.WriteLine("       fly [--seconds N] [event...]   events: T:KEY  T-U:KEY  T:click:NAME  T:slide:NAME=V  T-U:drag:NAME=X,Y");
+                    Console.WriteLine("                                               T-U:mouse:DX,DY  T-U:look:DX,DY  T:scroll:V");
                     return 2;
             }
         }

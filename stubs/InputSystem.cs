@@ -237,6 +237,9 @@ namespace UnityEngine.InputSystem
         /// <summary>The frame's input update: apply queued events, then compute the actions' press edges.</summary>
         internal static void Update()
         {
+            // A mouse's motion and scroll count for the frame they arrive in only.
+            foreach (InputDevice d in deviceList)
+                if (d is Mouse m) { m.delta.Write(Vector2.zero); m.scroll.Write(Vector2.zero); }
             foreach (var (device, state) in queue.ToArray())
             {
                 if (!deviceList.Contains(device)) continue;
@@ -588,6 +591,31 @@ namespace UnityEngine.InputSystem.LowLevel
             pad.rightStick.Write(rightStick);
             foreach (GamepadButton b in Enum.GetValues(typeof(GamepadButton)))
                 pad.Button(b).value = (buttons & (1u << (int)b)) != 0 ? 1f : 0f;
+        }
+    }
+
+    public enum MouseButton { Left, Right }
+
+    public struct MouseState : IInputStateTypeInfo
+    {
+        public Vector2 delta;
+        public Vector2 scroll;
+        public uint buttons;
+
+        public MouseState WithButton(MouseButton button, bool state = true)
+        {
+            MouseState s = this;
+            if (state) s.buttons |= 1u << (int)button; else s.buttons &= ~(1u << (int)button);
+            return s;
+        }
+
+        void IInputStateTypeInfo.WriteTo(InputDevice device)
+        {
+            if (!(device is Mouse mouse)) return;
+            mouse.delta.Write(delta);
+            mouse.scroll.Write(scroll);
+            mouse.leftButton.value = (buttons & (1u << (int)MouseButton.Left)) != 0 ? 1f : 0f;
+            mouse.rightButton.value = (buttons & (1u << (int)MouseButton.Right)) != 0 ? 1f : 0f;
         }
     }
 }

@@ -25,6 +25,9 @@ namespace RHCP.Tests
 
         private string Text(string name) => scene.Get<TMP_Text>(name).text;
 
+        // Frames go through the scene, which feeds its mouse before each one.
+        private new void Run(float seconds) => scene.Run(seconds);
+
         private void Tap(Key key)
         {
             scene.SetKey(key, true);
@@ -98,6 +101,8 @@ namespace RHCP.Tests
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
 
             scene.DragEnd("OnScreenCyclic", new Vector2(45f, 0f));
+            scene.DragEnd("OnScreenCollective", new Vector2(0f, 65f));
+            scene.DragEnd("OnScreenPedals", new Vector2(-60f, 0f));
             Run(4f);
             Assert.Equal(0f, scene.Helicopter.Cyclic.x, 3);
             Assert.Equal(0.5f, scene.Helicopter.Collective, 3); // the collective lever stays where it was left

@@ -117,6 +117,13 @@ namespace RHCP.Tests
             Assert.Equal(-1f, heli.Collective);
             Assert.True(heli.Cyclic.x > 0.7f);
 
+            var mouse = InputSystem.AddDevice<Mouse>();
+            InputSystem.QueueStateEvent(pad, new GamepadState());
+            InputSystem.QueueStateEvent(mouse, new MouseState { delta = new Vector2(0f, 10f) });
+            Run(0.04f);
+            Assert.True(heli.Cyclic.y > 0.3f, "the mouse moves the cyclic");
+            Assert.Equal(0f, heli.Cyclic.x);
+
             InputSystem.QueueStateEvent(kb, new KeyboardState(Key.E));
             Run(0.1f);
             Assert.Equal(RHCP_EngineState.Starting, heli.EngineState);

@@ -119,6 +119,68 @@ namespace RHCP.Tests
             Assert.Equal(new Vector2(2f, 0f), mgr.CurrentState.look);
         }
 
+        /// <summary>The demo scene with its controls panel closed, ready to fly.</summary>
+        private static DemoScene Scene()
+        {
+            DemoScene scene = DemoScene.Build();
+            scene.Run(0.1f);
+            scene.Click("CloseButton");
+            return scene;
+        }
+
+        [Fact]
+        public void MouseCyclic_FollowsTheSettingsMultiplierSpringsBackAndGivesWayToLook()
+        {
+            DemoScene scene = Scene();
+            RHCP_Helicopter heli = scene.Helicopter;
+            float Nudge()
+            {
+                scene.MoveMouse(new Vector2(0f, 1f), false);
+                scene.Step();
+                scene.MoveMouse(Vector2.zero, false);
+                scene.Step();
+                return heli.Cyclic.y;
+            }
+
+            float once = Nudge();
+            Assert.True(once > 0.01f);
+            scene.Run(1.5f);
+            Assert.True(Mathf.Abs(heli.Cyclic.y) < 0.01f, "springs back to centre once the mouse stops");
+            scene.Input.SetCyclicSensitivity(2f);
+            Assert.Equal(2f * once, Nudge(), 4);
+            scene.Cameras.SetMode(RHCP_CameraManager.Mode.Orbit);
+            scene.Run(1.5f);
+
+            Transform cam = scene.Find("CameraRig").transform;
+            Quaternion view = cam.rotation;
+            scene.MoveMouse(new Vector2(20f, 0f), true);
+            scene.Run(0.5f);
+            Assert.True(Quaternion.Angle(view, cam.rotation) > 10f, "the right button turns the camera");
+            Assert.True(Mathf.Abs(heli.Cyclic.x) < 0.01f, "and leaves the cyclic alone");
+        }
+
+        [Fact]
+        public void MouseScrollZoomsTheOrbitAndAHeldLeftButtonKeepsTheOnScreenControlsAwake()
+        {
+            DemoScene scene = Scene();
+            scene.Cameras.SetMode(RHCP_CameraManager.Mode.Orbit);
+            scene.Run(1f);
+            Transform cam = scene.Find("CameraRig").transform;
+            float Distance() => Vector3.Distance(cam.position, scene.Helicopter.transform.position);
+            float before = Distance();
+            scene.Scroll(120f);
+            scene.Run(1f);
+            Assert.True(Distance() < before - 1.5f, "scrolling up pulls the orbit camera in");
+
+            var cyclic = scene.Get<CanvasGroup>("OnScreenCyclic");
+            scene.DragStart("OnScreenCollective", new Vector2(0f, 30f));
+            scene.Run(4f);
+            Assert.Equal(1f, cyclic.alpha);
+            scene.DragEnd("OnScreenCollective", new Vector2(0f, 30f));
+            scene.Run(4f);
+            Assert.Equal(0.45f, cyclic.alpha, 3);
+        }
+
         [Fact]
         public void Cameras_ToggleSkipsAnUnwiredModeAndAZeroBlendSnaps()
         {
