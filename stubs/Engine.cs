@@ -71,7 +71,7 @@ namespace UnityEngine
             Coroutine.all.Clear();
             Physics.ResetState();
             UnityEngine.InputSystem.InputSystem.ResetState();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Forget();
             Time.ResetState();
             accumulator = 0f;
             QualitySettings.SetQualityLevel(QualitySettings.names.Length - 1);
@@ -249,14 +249,60 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, compact);
     }
 
+    /// <summary>
+    /// Kept on disk as Unity keeps them: one file under persistentDataPath, read at first use and
+    /// written whenever a value is set.
+    /// </summary>
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => values[key] = value;
-        public static void DeleteAll() => values.Clear();
+        [Serializable]
+        private sealed class Store
+        {
+            public Dictionary<string, int> ints = new Dictionary<string, int>();
+            public Dictionary<string, float> floats = new Dictionary<string, float>();
+        }
+
+        private static Store store;
+        private static string storePath;
+
+        private static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        private static Store Values
+        {
+            get
+            {
+                if (store != null && storePath == FilePath) return store;
+                storePath = FilePath;
+                store = System.IO.File.Exists(storePath) ? JsonUtility.FromJson<Store>(System.IO.File.ReadAllText(storePath)) : new Store();
+                return store;
+            }
+        }
+
+        private static void Save()
+        {
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllText(storePath, JsonUtility.ToJson(store, true));
+        }
+
+        public static int GetInt(string key, int defaultValue = 0) => Values.ints.TryGetValue(key, out int i) ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.floats.TryGetValue(key, out float f) ? f : defaultValue;
+
+        public static void SetInt(string key, int value)
+        {
+            Values.floats.Remove(key);
+            store.ints[key] = value;
+            Save();
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            Values.ints.Remove(key);
+            store.floats[key] = value;
+            Save();
+        }
+
+        /// <summary>The host's reset: the values are read from the file again at the next use.</summary>
+        internal static void Forget() => store = null;
     }
 
     public static class QualitySettings

@@ -183,6 +183,16 @@ namespace RHCP.Tests
             scene.Click("ControlsButton");
             Assert.False(scene.Find("SettingsPanelRoot").activeSelf);
             Assert.True(scene.Find("ControlsPanelRoot").activeSelf);
+
+            // A new start on the same data path: the saved choices are in force at once.
+            EngineHost.Reset();
+            EngineHost.EnterPlayMode();
+            DemoScene again = DemoScene.Build();
+            again.Run(0.1f);
+            Assert.Equal(RHCP_UnitSystem.Metric, again.Hud.Units);
+            Assert.True(again.Input.EffectiveInvertCyclicPitch);
+            Assert.False(again.Find("ControlsPanelRoot").activeSelf);
+            Assert.False(again.Helicopter.IsInputLocked);
         }
 
         [Fact]

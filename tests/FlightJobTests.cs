@@ -318,7 +318,6 @@ namespace RHCP.Tests
         [Fact]
         public void QaRun_CompletesAndWritesTheReportAndBaselines()
         {
-            string dir = UseTempDataPaths();
             RHCP_TestHarness harness = QaCommand.Run("all");
 
             Assert.True(harness.IsComplete);
@@ -327,7 +326,7 @@ namespace RHCP.Tests
                 "F-12", "F-13", "F-14", "F-15", "F-16", "F-17", "F-18", "F-19" }, report.suites.Select(s => s.id));
             Assert.Equal(1500f, report.mass);
             Assert.All(report.suites, s => Assert.Equal("PASS", s.result));
-            string baselines = System.IO.Path.Combine(dir, "Docs", "qa", "baselines", "RHCP_BenchRig");
+            string baselines = System.IO.Path.Combine(DataDir, "Docs", "qa", "baselines", "RHCP_BenchRig");
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(baselines, "F-01.json")));
             Assert.Equal("Bootstrap", report.suites[0].metrics.Single(m => m.name == "altDrift_m").source);
         }

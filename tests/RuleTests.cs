@@ -304,8 +304,7 @@ namespace RHCP.Tests
         [Fact]
         public void Harness_AStoredBaselineIsComparedAndARebaselineMovesItsValue()
         {
-            string dir = UseTempDataPaths();
-            string baselines = System.IO.Path.Combine(dir, "Docs", "qa", "baselines", "RHCP_BenchRig");
+            string baselines = System.IO.Path.Combine(DataDir, "Docs", "qa", "baselines", "RHCP_BenchRig");
             System.IO.Directory.CreateDirectory(baselines);
             string file = System.IO.Path.Combine(baselines, "F-07.json");
             System.IO.File.WriteAllText(file, "{\"suite\":\"F-07\",\"metrics\":[{\"name\":\"spoolTime_s\",\"value\":99,\"tolerance\":0.5}]}");

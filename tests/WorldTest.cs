@@ -9,20 +9,24 @@ using Xunit;
 
 namespace RHCP.Tests
 {
-    /// <summary>Each test starts on an empty world in play mode.</summary>
+    /// <summary>
+    /// Each test starts on an empty world in play mode, with its data paths (saved choices, report,
+    /// baselines) in a fresh folder away from the working tree, deleted afterwards.
+    /// </summary>
     public abstract class WorldTest : System.IDisposable
     {
-        private string tempDir;
+        protected readonly string DataDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhcp-tests-" + System.Guid.NewGuid().ToString("N"));
 
         protected WorldTest()
         {
             EngineHost.Reset();
+            EngineHost.SetDataPaths(System.IO.Path.Combine(DataDir, "Assets"), System.IO.Path.Combine(DataDir, "PersistentData"));
             EngineHost.EnterPlayMode();
         }
 
         public void Dispose()
         {
-            if (tempDir != null && System.IO.Directory.Exists(tempDir)) System.IO.Directory.Delete(tempDir, true);
+            if (System.IO.Directory.Exists(DataDir)) System.IO.Directory.Delete(DataDir, true);
         }
 
         protected static void Run(float seconds) => EngineHost.Run(seconds);
@@ -78,14 +82,6 @@ namespace RHCP.Tests
             GameObject g = GameObject.CreatePrimitive(PrimitiveType.Plane);
             g.transform.localScale = new Vector3(100f, 1f, 100f);
             return g;
-        }
-
-        /// <summary>Report and baselines go to a fresh folder, away from the working tree.</summary>
-        protected string UseTempDataPaths()
-        {
-            tempDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rhcp-tests-" + System.Guid.NewGuid().ToString("N"));
-            EngineHost.SetDataPaths(System.IO.Path.Combine(tempDir, "Assets"), System.IO.Path.Combine(tempDir, "PersistentData"));
-            return tempDir;
         }
 
         protected static RHCP_TestReport ReadReport(RHCP_TestHarness harness) =>
