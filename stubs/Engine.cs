@@ -289,15 +289,13 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value)
         {
-            Values.floats.Remove(key);
-            store.ints[key] = value;
+            Values.ints[key] = value;
             Save();
         }
 
         public static void SetFloat(string key, float value)
         {
-            Values.ints.Remove(key);
-            store.floats[key] = value;
+            Values.floats[key] = value;
             Save();
         }
 
