@@ -45,6 +45,13 @@ namespace RHCP.Tests
             Assert.Equal("3", Text("AglDigits")); // centre of mass 1 m over the ground
             Assert.Equal("000", Text("HeadingDigits"));
 
+            // A LOW RPM lamp left lit (as in a prefab) goes out when the widget binds a helicopter.
+            scene.Hud.SetTarget(null);
+            scene.Find("LowRpmLamp").SetActive(true);
+            scene.Hud.SetTarget(scene.Helicopter);
+            Run(0.1f);
+            Assert.False(scene.Find("LowRpmLamp").activeSelf);
+
             scene.Engine.StartEngine();
             Run(1f);
             Assert.Equal("START", Text("EngineLabel"));

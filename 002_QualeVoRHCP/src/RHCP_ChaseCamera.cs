@@ -106,7 +106,7 @@ namespace QualeVo.RHCP
                         orbitIdleTimer += dt;
                         if (orbitIdleTimer >= Config.RecenterDelay)
                         {
-                            orbitYaw = RHCP_Damp.ExpStep(orbitYaw, 0f, Config.RecenterRate, dt);
+                            orbitYaw = RHCP_Damp.ExpStep(Mathf.DeltaAngle(0f, orbitYaw), 0f, Config.RecenterRate, dt);
                             orbitPitch = RHCP_Damp.ExpStep(orbitPitch, 0f, Config.RecenterRate, dt);
                         }
                     }

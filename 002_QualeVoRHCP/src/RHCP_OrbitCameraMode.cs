@@ -105,7 +105,7 @@ namespace QualeVo.RHCP
                     {
                         // Yaw damps toward zero while pitch damps toward restPitch, so the resting
                         // view trails behind at a slight downward angle.
-                        yaw = RHCP_Damp.ExpStep(yaw, 0f, recenterRate, dt2);
+                        yaw = RHCP_Damp.ExpStep(Mathf.DeltaAngle(0f, yaw), 0f, recenterRate, dt2);
                         pitch = RHCP_Damp.ExpStep(pitch, restPitch, recenterRate, dt2);
                     }
                 }

@@ -53,6 +53,12 @@ namespace QualeVo.RHCP.UI
             heli.OnEngineStateChanged -= HandleStateChanged;
         }
 
+        private void OnDestroy()
+        {
+            // A HUD destroyed before its helicopter leaves no handler behind on the event.
+            if (Heli != null) OnUnbind(Heli);
+        }
+
         private void HandleStateChanged(RHCP_EngineState newState)
         {
             state = newState;

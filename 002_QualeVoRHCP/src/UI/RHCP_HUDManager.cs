@@ -36,7 +36,7 @@ namespace QualeVo.RHCP.UI
         public RHCP_UnitSystem Units
         {
             get => units;
-            set => units = value;
+            set { units = value; unitsInitialized = true; }
         }
 
         /// <summary>Currently visible widget groups.</summary>

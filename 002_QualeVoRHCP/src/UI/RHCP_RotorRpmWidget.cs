@@ -60,14 +60,14 @@ namespace QualeVo.RHCP.UI
         {
             // Seeding the smoothed value at bind stops the needle sweeping up from zero on the
             // first frames.
-            shownPct = Mathf.Clamp01(heli.RotorRPMNormalized) * 100f;
+            shownPct = Mathf.Max(0f, heli.RotorRPMNormalized) * 100f;
         }
 
         protected override void Tick(float dt)
         {
-            // RotorRPMNormalized is clamped to 0–1 here, so pct never exceeds 100 and the
-            // caution/critical high bands (103/105) can never trigger from this value.
-            float pct = Mathf.Clamp01(Heli.RotorRPMNormalized) * 100f;       // 0–100, of governed
+            // Only the low end is clamped, so an overspeed reads above 100 and reaches the
+            // caution/critical high bands (103/105) and the fill headroom up to displayMax.
+            float pct = Mathf.Max(0f, Heli.RotorRPMNormalized) * 100f;       // 0–100+, of governed
             shownPct = SmoothToward(shownPct, pct, displaySmoothSpeed, dt);
             if (gaugeFill != null)
             {

@@ -27,6 +27,8 @@ namespace QualeVo.RHCP.UI
         protected override void OnBind(RHCP_Helicopter heli)
         {
             blinkTime = 0f;
+            // Taken from the lamp itself, so a lamp left active in the prefab is switched off.
+            lampShown = lowRpmLamp != null && lowRpmLamp.activeSelf;
             SetLamp(false);
         }
 
@@ -38,9 +40,9 @@ namespace QualeVo.RHCP.UI
 
             if (IsLowRotorRpm())
             {
-                // blinkTime counts half-cycles: at 5 Hz it advances 5 per second, and even integer
+                // blinkTime counts half-cycles: at 5 Hz it advances 10 per second, and even integer
                 // parts show the lamp.
-                blinkTime += dt * blinkHz;
+                blinkTime += dt * blinkHz * 2f;
                 // The lamp is on for each even half-period, so after blinkTime resets to 0 the
                 // first frame of a warning shows the lamp.
                 SetLamp((int)blinkTime % 2 == 0);
@@ -62,8 +64,8 @@ namespace QualeVo.RHCP.UI
 
         private void SetLamp(bool on)   // toggles the whole lamp GameObject
         {
-            // SetActive runs only when the state changes. lampShown starts false, so the
-            // SetLamp(false) in OnBind does not call SetActive.
+            // SetActive runs only when the state changes. OnBind takes lampShown from the lamp,
+            // so its SetLamp(false) calls SetActive only for a lamp that is lit.
             if (lampShown == on) return;
             lampShown = on;
             lowRpmLamp.SetActive(on);
