@@ -11,7 +11,7 @@ namespace QualeVo.RHCP
     public class RHCP_Audio : RHCP_Module
     {
         // RHCP_Audio reads rotor RPM, acceleration and torque from heli, listens to its crash/engine-state events, and runs once per render frame.
-        public override int TickOrder => 350; // FRAME sim
+        public override int TickOrder => RHCP_TickOrder.Extras; // FRAME sim
 
         [SerializeField, Tooltip("Looping engine layer (turbine/whine). Pitched and faded by rotor RPM.")]
         private AudioClip engineLoop;

@@ -45,7 +45,7 @@ namespace QualeVo.RHCP
         private float crashTimer;
 
         /// <inheritdoc />
-        public override int TickOrder => 500;
+        public override int TickOrder => RHCP_TickOrder.Damage;
 
         /// <summary>Current damage state (Normal / Crashed).</summary>
         public RHCP_DamageState State => state;

@@ -43,7 +43,7 @@ namespace QualeVo.RHCP
         private float cooldownRemaining;  // start/stop actuator cooldown (0 = ready)
 
         /// <inheritdoc />
-        public override int TickOrder => 200;
+        public override int TickOrder => RHCP_TickOrder.Engine;
 
         /// <summary>Current engine state (Off / Starting / Running / Shutdown).</summary>
         public RHCP_EngineState State => state;

@@ -235,7 +235,7 @@ namespace QualeVo.RHCP
                     if (module == null) { pruneScheduled = true; continue; }
 
                     // The hub integrates exactly once, just before physics consumers (order >= 400).
-                    if (!stepPhysics && module.TickOrder >= 400)
+                    if (!stepPhysics && module.TickOrder >= RHCP_TickOrder.HubDynamics)
                     {
                         FixedDynamicsStep(dt);
                         stepPhysics = true;

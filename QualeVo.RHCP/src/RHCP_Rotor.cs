@@ -52,7 +52,7 @@ namespace QualeVo.RHCP
         private Vector2 discTiltDeg; // smoothed (pitch, roll) in degrees
 
         /// <inheritdoc />
-        public override int TickOrder => 300;
+        public override int TickOrder => RHCP_TickOrder.Rotor;
 
         /// <summary>This rotor's role (Main lifts, Tail anti-torques).</summary>
         public RHCP_RotorRole Role => rotorRole;

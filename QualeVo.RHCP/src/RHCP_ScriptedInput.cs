@@ -32,7 +32,7 @@ namespace QualeVo.RHCP
         }
 
         /// <inheritdoc />
-        public override int TickOrder => 100;
+        public override int TickOrder => RHCP_TickOrder.Input;
 
         /// <inheritdoc />
         public override void OnFixedTick(float fixedDt)

@@ -30,7 +30,7 @@ namespace QualeVo.RHCP
         private float dustAltitude = 6f;
 
         /// <inheritdoc />
-        public override int TickOrder => 350;
+        public override int TickOrder => RHCP_TickOrder.Extras;
 
         /// <inheritdoc />
         public override void Initialize(RHCP_Helicopter helicopter)
