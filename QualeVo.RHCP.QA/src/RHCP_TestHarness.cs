@@ -1554,7 +1554,7 @@ namespace QualeVo.RHCP.QA
             SetConfigFloat(cfg, "maxPitchDeg", 0f);
             SetConfigFloat(cfg, "maxBankDeg", F14Cap);
 
-            yield return StartCoroutine(F14Hold(new Vector2(1f, 0f), roll: true, 3.0f, 8.0f));
+            yield return StartCoroutine(F14Hold(new Vector2(1f, 0f), roll: true, SettleSeconds, MeasureSeconds));
             AddInvariant(s, "rollLimited_settled_deg", f14Last, F14Cap, 7f);
             AddInvariant(s, "rollLimited_max_deg", f14Max, F14Cap, 12f);
             AddInvariant(s, "rollLimited_flagActive", f14Flag ? 1f : 0f, 1f, 0.5f);
@@ -1569,7 +1569,7 @@ namespace QualeVo.RHCP.QA
             // Phase 3 — pitch cap on, pitch axis
             SetConfigFloat(cfg, "maxBankDeg", 0f);
             SetConfigFloat(cfg, "maxPitchDeg", F14Cap);
-            yield return StartCoroutine(F14Hold(new Vector2(0f, 1f), roll: false, 3.0f, 8.0f));
+            yield return StartCoroutine(F14Hold(new Vector2(0f, 1f), roll: false, SettleSeconds, MeasureSeconds));
             AddInvariant(s, "pitchLimited_settled_deg", f14Last, F14Cap, 7f);
             AddInvariant(s, "pitchLimited_flagActive", f14Flag ? 1f : 0f, 1f, 0.5f);
 

@@ -61,7 +61,7 @@ namespace QualeVo.RHCP
         private readonly List<RHCP_Module> modules = new List<RHCP_Module>(16);
         private readonly List<RHCP_Module> pendingAdds = new List<RHCP_Module>(4);
         private readonly List<RHCP_Module> pendingRemovals = new List<RHCP_Module>(4);
-        private readonly List<RHCP_ImpactData> impacts = new List<RHCP_ImpactData>(16);
+        private readonly List<RHCP_ImpactData> impacts = new List<RHCP_ImpactData>(MaxBufferedImpacts);
 
         private bool dispatching;
         private bool pruneScheduled;

@@ -170,8 +170,8 @@ namespace QualeVo.RHCP.Mobile
 
         private RHCP_ControlScale LoadScale()
         {
-            // With no saved preference the default is 1, which ApplyScale treats as Medium.
-            return (RHCP_ControlScale)PlayerPrefs.GetInt(ScalePrefKey, 1);
+            // With no saved preference the default is Medium.
+            return (RHCP_ControlScale)PlayerPrefs.GetInt(ScalePrefKey, (int)RHCP_ControlScale.Medium);
         }
     }
 }
