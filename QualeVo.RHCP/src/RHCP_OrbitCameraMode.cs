@@ -80,8 +80,6 @@ namespace QualeVo.RHCP
             // not across Activate.
             if (!seeded) curDistance = Mathf.Clamp(defaultDist, minDist, maxDist);
 
-            float dt2 = dt;
-
             if (Input != null)
             {
                 RHCP_InputState st = Input.CurrentState;
@@ -100,13 +98,13 @@ namespace QualeVo.RHCP
                 }
                 else
                 {
-                    idleTimer += dt2;
+                    idleTimer += dt;
                     if (idleTimer >= recenterDelay)
                     {
                         // Yaw damps toward zero while pitch damps toward restPitch, so the resting
                         // view trails behind at a slight downward angle.
-                        yaw = RHCP_Damp.ExpStep(Mathf.DeltaAngle(0f, yaw), 0f, recenterRate, dt2);
-                        pitch = RHCP_Damp.ExpStep(pitch, restPitch, recenterRate, dt2);
+                        yaw = RHCP_Damp.ExpStep(Mathf.DeltaAngle(0f, yaw), 0f, recenterRate, dt);
+                        pitch = RHCP_Damp.ExpStep(pitch, restPitch, recenterRate, dt);
                     }
                 }
             }
@@ -126,7 +124,7 @@ namespace QualeVo.RHCP
             Vector3 desiredPos = center + orbitRot * (Vector3.back * curDistance);
 
             curPos = seeded
-                ? RHCP_Damp.ExpStep(curPos, desiredPos, positionRate, dt2)
+                ? RHCP_Damp.ExpStep(curPos, desiredPos, positionRate, dt)
                 : desiredPos;
 
             Vector3 toCenter = center - curPos;
@@ -138,7 +136,7 @@ namespace QualeVo.RHCP
                 Vector3 up = Mathf.Abs(dir.y) > 0.999f ? Vector3.forward : Vector3.up;
                 Quaternion desiredRot = Quaternion.LookRotation(dir, up);
                 curRot = seeded
-                    ? RHCP_Damp.ExpStep(curRot, desiredRot, rotationRate, dt2)
+                    ? RHCP_Damp.ExpStep(curRot, desiredRot, rotationRate, dt)
                     : desiredRot;
             }
 
