@@ -370,19 +370,19 @@ namespace QualeVo.RHCP.QA
         // damping term on the body angular rate, clamped to the cyclic range.
         private float PitchHoldCommand(float targetPitchUpDeg)
         {
-            float c = heli.PitchAngle - targetPitchUpDeg; // + => too nose-up => push less back
-            float n = -heli.BodyAngularRates.x * Mathf.Rad2Deg;
+            float error = heli.PitchAngle - targetPitchUpDeg; // + => too nose-up => push less back
+            float rate = -heli.BodyAngularRates.x * Mathf.Rad2Deg;
             // Example with no body rate: target -12°, current pitch -8° gives an error of 4 and a
             // command of 0.32. The clamp is reached at an error of 12.5°.
-            return Mathf.Clamp(0.08f * c + 0.02f * n, -1f, 1f);
+            return Mathf.Clamp(0.08f * error + 0.02f * rate, -1f, 1f);
         }
 
         private float RollHoldCommand(float targetRollRightDeg)
         {
-            float c = targetRollRightDeg - heli.RollAngle;
-            float n = -heli.BodyAngularRates.z * Mathf.Rad2Deg;
+            float error = targetRollRightDeg - heli.RollAngle;
+            float rate = -heli.BodyAngularRates.z * Mathf.Rad2Deg;
             // Example with no body rate: target 15°, current roll 10° gives 0.08 × 5 = 0.4.
-            return Mathf.Clamp(0.08f * c - 0.02f * n, -1f, 1f);
+            return Mathf.Clamp(0.08f * error - 0.02f * rate, -1f, 1f);
         }
 
         // ---- F-04: Anti-Torque (dual tail rotor) ----
@@ -907,7 +907,7 @@ namespace QualeVo.RHCP.QA
         // Freelook freeze and gamepad right-stick orbit, plus d-pad zoom.
         private IEnumerator SuiteF20(RHCP_TestReport report)
         {
-            var root = new GameObject("RHCP_Input93Rig");
+            var root = new GameObject("RHCP_CamInputRig");
             root.SetActive(false);
             root.transform.position = new Vector3(-700, SpawnAltitude, -700);
             root.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 6f);
@@ -1481,7 +1481,7 @@ namespace QualeVo.RHCP.QA
             BuildRig();
             // F-14 needs the main bench rig, so this isolated run builds it first. The report
             // records the 0.5 profile blend the suite runs at.
-            var r = new RHCP_TestReport
+            var report = new RHCP_TestReport
             {
                 unity = Application.unityVersion,
                 airframe = Airframe,
@@ -1490,8 +1490,8 @@ namespace QualeVo.RHCP.QA
                 fixedDeltaTime = Time.fixedDeltaTime,
                 profile = 0.5f
             };
-            yield return StartCoroutine(SuiteF14(r));
-            WriteReport(r);
+            yield return StartCoroutine(SuiteF14(report));
+            WriteReport(report);
             IsComplete = true;
         }
 
