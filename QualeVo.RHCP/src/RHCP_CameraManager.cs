@@ -172,10 +172,10 @@ namespace QualeVo.RHCP
             // Modes that inherit airframe roll skip this to avoid applying it twice.
             if (!active.InheritsAirframeRoll)
             {
-                var fb = target.transform;
+                var body = target.transform;
                 // Bank from the right and up axes' world heights; level flight gives 0, and atan2
                 // keeps the sign across ±180.
-                float bankDeg = Mathf.Atan2(-fb.right.y, fb.up.y) * Mathf.Rad2Deg;
+                float bankDeg = Mathf.Atan2(-body.right.y, body.up.y) * Mathf.Rad2Deg;
                 float targetRoll = bankDeg * config.BankRollFollow01;
                 bankRoll = RHCP_Damp.ExpStep(bankRoll, targetRoll, config.BankRollLagRate, dt);
                 // Skips a near-zero roll rotation.

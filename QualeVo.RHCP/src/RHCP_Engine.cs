@@ -137,10 +137,10 @@ namespace QualeVo.RHCP
                 {
                     // A flat segment (equal samples) would divide by zero, so it maps to the
                     // segment start instead.
-                    float denom = Mathf.Approximately(v, prevV) ? 0f : (rpm01 - prevV) / (v - prevV);
+                    float fraction = Mathf.Approximately(v, prevV) ? 0f : (rpm01 - prevV) / (v - prevV);
                     // Example: samples 0.4 at t=0.5 and 0.6 at t=0.53125 with rpm 0.5 give t01 ≈
                     // 0.5156, times the startup duration.
-                    float t01 = Mathf.Lerp(prevT, t, Mathf.Clamp01(denom));
+                    float t01 = Mathf.Lerp(prevT, t, Mathf.Clamp01(fraction));
                     return t01 * config.StartupDuration;
                 }
                 prevT = t;
@@ -255,10 +255,10 @@ namespace QualeVo.RHCP
             float load01 = Mathf.Clamp01((Helicopter.Collective + 1f) * 0.5f); // 0 @ full down, 1 @ full up
             // Example: limit 0.1, scale 1 and load 0.5 give a target droop of 0.05, so RPM settles
             // near 0.95.
-            float maxDroop = config.MaxRpmDroop01 * load01 * config.DroopScale;
+            float targetDroop = config.MaxRpmDroop01 * load01 * config.DroopScale;
 
             // GovernorResponse blend → how snappy the droop action is.
-            droop01 = RHCP_Damp.ExpStep(droop01, maxDroop, config.EffectiveGovernorResponse, fixedDt);
+            droop01 = RHCP_Damp.ExpStep(droop01, targetDroop, config.EffectiveGovernorResponse, fixedDt);
 
             driveRpm01 = 1f - droop01; // engine RPM fraction (what the rotor follows)
             torque01 = load01;         // torque output follows the collective load

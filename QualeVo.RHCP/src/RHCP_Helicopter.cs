@@ -422,12 +422,12 @@ namespace QualeVo.RHCP
             // tilts the commanded attitude; centered stick holds level.
             if (assist01 > 0.001f)
             {
-                float pitchRange = flightConfig.MaxAssistBankDeg;
+                float tiltRange = flightConfig.MaxAssistBankDeg;
                 float assistScale = flightConfig.AttitudeAssistMaxAccel * Mathf.Deg2Rad * assist01;
 
                 // Commanded tilt: full stick reaches MaxAssistBankDeg.
-                float pitchTilt = -Cyclic.y * pitchRange;
-                float rollTilt = Cyclic.x * pitchRange;
+                float pitchTilt = -Cyclic.y * tiltRange;
+                float rollTilt = Cyclic.x * tiltRange;
 
                 // With gains of 0.08 per degree and 0.02 per deg/s, a 10° pitch error alone gives
                 // 0.8. The output is clamped to ±1, so errors of 12.5° or more give full
@@ -460,10 +460,10 @@ namespace QualeVo.RHCP
                 float hoverTaper = 1f - Mathf.Clamp01(cyclicMag / 0.1f);
                 if (hoverTaper > 0f && flightConfig.HoverHoldStrength > 0f)
                 {
-                    Vector3 horizontalVelocity = rigid.linearVelocity;
+                    Vector3 velocity = rigid.linearVelocity;
                     // Only the world-horizontal part is damped, so vertical speed is left to
                     // collective.
-                    Vector3 horizontal = new Vector3(horizontalVelocity.x, 0f, horizontalVelocity.z);
+                    Vector3 horizontal = new Vector3(velocity.x, 0f, velocity.z);
                     // With HoverHoldMaxSpeed = 10 m/s and 5 m/s of horizontal speed, the taper is
                     // 0.5. A max speed of zero or less turns off the speed taper.
                     float speedTaper = flightConfig.HoverHoldMaxSpeed > 0f
@@ -540,20 +540,20 @@ namespace QualeVo.RHCP
             damp = 0f;
             if (limitDeg <= 0f) return false;                            // limit disabled on this axis
 
-            float exceed = Mathf.Abs(angleDeg);
+            float angle = Mathf.Abs(angleDeg);
             float softStart = limitDeg * AttitudeLimitSoftStart;
-            if (exceed <= softStart) return false;                       // inside soft-start: unchanged
+            if (angle <= softStart) return false;                        // inside soft-start: unchanged
 
             // The band is floored at 1e-4 so the division below cannot be by zero.
             float band = Mathf.Max(1e-4f, limitDeg - softStart);
             // For example, with limitDeg = 30 the soft start is 25.5 and the band is 4.5. At 30° x
             // = 1 and the ramp is 1. At 34.5° x = 2 and the ramp is 4 + 3 = 7.
-            float x = (exceed - softStart) / band;                       // 0 at soft start, 1 at full limit
+            float x = (angle - softStart) / band;                        // 0 at soft start, 1 at full limit
             // Quadratic ramp up to the limit, steepened linearly beyond it.
-            float cubicRamp = x * x + 3f * Mathf.Max(0f, x - 1f);
+            float ramp = x * x + 3f * Mathf.Max(0f, x - 1f);
             // The restore term scales with omega squared times the band in radians, a spring-like
             // stiffness. The damp term at 2·omega gives critical damping for that spring.
-            restoreMag = omega * omega * band * Mathf.Deg2Rad * cubicRamp;
+            restoreMag = omega * omega * band * Mathf.Deg2Rad * ramp;
             // The rate is in rad/s, taken from BodyAngularRates.
             damp = 2f * omega * rate;                                    // caller applies the matching sign
             return true;

@@ -53,9 +53,9 @@ namespace QualeVo.RHCP
 
         public bool IsReady => ready;
 
-        public void Initialize(RHCP_InputManager o)
+        public void Initialize(RHCP_InputManager owner)
         {
-            owner = o;
+            this.owner = owner;
             ready = false;
             var asset = owner != null ? owner.ActionsAsset : null;
             if (asset == null)

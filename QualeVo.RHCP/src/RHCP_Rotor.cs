@@ -144,10 +144,10 @@ namespace QualeVo.RHCP
 
             // Collective-force law (the thrust magnitude is independent of
             // tilt, so cyclic never costs lift).
-            float y01 = (collective + 1f) * 0.5f;
+            float collective01 = (collective + 1f) * 0.5f;
             // The curve takes collective mapped to 0..1 and returns a fraction of the maximum
             // thrust.
-            float thrust = config.CollectiveThrustCurve.Evaluate(y01) * maxThrustForce;
+            float thrust = config.CollectiveThrustCurve.Evaluate(collective01) * maxThrustForce;
 
             // Application point: the actual rotor hub (above the COM → stable hover).
             Vector3 applyPos = hub != null ? hub.position : rigid.worldCenterOfMass;
@@ -164,10 +164,10 @@ namespace QualeVo.RHCP
 
             // Direct cyclic pitch/roll acceleration about the body-local axes,
             // scaled by RawCyclicScale. It does not affect the thrust-vector tilt above.
-            float rawCyclicAccel = config.RawCyclicScale;
+            float rawCyclicScale = config.RawCyclicScale;
             // Config values are read as deg/s² and converted to radians for AddTorque.
-            float pitchTorqueMag = config.CyclicPitchAccel * cyclic.y * fRpm * rawCyclicAccel * Mathf.Deg2Rad;
-            float rollTorqueMag = config.CyclicRollAccel * cyclic.x * fRpm * rawCyclicAccel * Mathf.Deg2Rad;
+            float pitchTorqueMag = config.CyclicPitchAccel * cyclic.y * fRpm * rawCyclicScale * Mathf.Deg2Rad;
+            float rollTorqueMag = config.CyclicRollAccel * cyclic.x * fRpm * rawCyclicScale * Mathf.Deg2Rad;
             rigid.AddTorque(transform.right * pitchTorqueMag, ForceMode.Acceleration);
             rigid.AddTorque(-transform.forward * rollTorqueMag, ForceMode.Acceleration);
 
@@ -182,8 +182,8 @@ namespace QualeVo.RHCP
 
             // Reaction-torque on yaw: scales linearly with the engine torque
             // fraction up to the configured reaction at hover.
-            float torqueRpmFrac = Helicopter.TorquePercent * 0.01f;
-            float reactionYawAccel = config.ReactionYawAccelAtHover * torqueRpmFrac;
+            float torqueFrac = Helicopter.TorquePercent * 0.01f;
+            float reactionYawAccel = config.ReactionYawAccelAtHover * torqueFrac;
 
             // The automatic torque compensation cancels this fraction of the reaction,
             // so the pilot doesn't pre-apply pedal for every collective change; lowering
@@ -272,9 +272,9 @@ namespace QualeVo.RHCP
                 float extra = Mathf.Max(1f, config.GroundEffectCurve.Evaluate(agl));
                 // Profile blend scales the extra thrust: 0 = arcade boost fraction,
                 // 1 = the full extra thrust from the curve.
-                float gs = Mathf.Lerp(config.ArcadeGroundEffectBoost, 1f, config.ProfileBlend);
+                float extraScale = Mathf.Lerp(config.ArcadeGroundEffectBoost, 1f, config.ProfileBlend);
                 // Example: curve 1.2, arcade boost 0.5 and blend 0 give 1 + 0.2·0.5 = 1.1.
-                return 1f + ((extra - 1f) * gs);
+                return 1f + ((extra - 1f) * extraScale);
             }
 
             Helicopter.IsInGroundEffect = false;

@@ -130,11 +130,11 @@ namespace QualeVo.RHCP.Mobile
         /// <summary>The child anchor-midpoint's position in the parent's local space.</summary>
         internal static Vector2 AnchorPointLocal(RectTransform child, RectTransform parent)
         {
-            var pr = parent.rect;
-            var amid = (child.anchorMin + child.anchorMax) * 0.5f;
+            var parentRect = parent.rect;
+            var anchorMid = (child.anchorMin + child.anchorMax) * 0.5f;
             // Anchor fractions are mapped across the parent rect, so this is valid for any parent
             // pivot; e.g. anchors at 0.5 in a 200-wide rect whose xMin is -100 give x 0.
-            return new Vector2(pr.xMin + amid.x * pr.width, pr.yMin + amid.y * pr.height);
+            return new Vector2(parentRect.xMin + anchorMid.x * parentRect.width, parentRect.yMin + anchorMid.y * parentRect.height);
         }
 
         internal static Vector2 LocalOf(RectTransform child, RectTransform parent)

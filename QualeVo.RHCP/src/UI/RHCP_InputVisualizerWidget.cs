@@ -89,12 +89,12 @@ namespace QualeVo.RHCP.UI
 
             if (cyclicDot != null && cyclicArea != null)
             {
-                // Despite its name this holds the full rect size; halfTravel halves it, so with
-                // 200 px width and travel 0.9, full deflection gives 90 px.
-                Vector2 half = cyclicArea.rect.size;
+                // The full rect size; halfTravel halves it, so with 200 px width and travel 0.9,
+                // full deflection gives 90 px.
+                Vector2 size = cyclicArea.rect.size;
                 float halfTravel = cyclicTravel * 0.5f;
-                float px = (invertCyclicX ? -shownCyclic.x : shownCyclic.x) * half.x * halfTravel;
-                float py = (invertCyclicY ? -shownCyclic.y : shownCyclic.y) * half.y * halfTravel;
+                float px = (invertCyclicX ? -shownCyclic.x : shownCyclic.x) * size.x * halfTravel;
+                float py = (invertCyclicY ? -shownCyclic.y : shownCyclic.y) * size.y * halfTravel;
                 cyclicDot.anchoredPosition = new Vector2(px, py);
             }
 
