@@ -8,8 +8,8 @@ using UnityEngine.InputSystem.LowLevel;
 namespace QualeVo.RHCP.QA
 {
     /// <summary>
-    /// Phase 12 autonomous verification driver (design §8.4). Attach to any scene and trigger
-    /// <see cref="RunAll"/>. Builds bench rigs, scripts control sequences, measures letter-suite
+    /// Autonomous verification driver. Attach to any scene and trigger
+    /// <see cref="RunAll"/>. Builds bench rigs, scripts control sequences, measures each suite's
     /// metrics and writes a JSON report to persistentDataPath/RHCP_QA/reports.
     /// </summary>
     [AddComponentMenu("ValvoLor Games/RHCP/QA/RHCP Test Harness")]
@@ -173,7 +173,7 @@ namespace QualeVo.RHCP.QA
             yield return StartCoroutine(SuiteF07(report));
             yield return StartCoroutine(SuiteF08(report));
 
-            // Input / Camera / Damage & Boundary / Audio & VFX suites (phase-12 runtime layers)
+            // Input / Camera / Damage & Boundary / Audio & VFX suites (runtime layers)
             yield return StartCoroutine(SuiteF09(report));
             yield return StartCoroutine(SuiteF20(report));
             yield return StartCoroutine(SuiteF10(report));
@@ -903,7 +903,7 @@ namespace QualeVo.RHCP.QA
             return asset;
         }
 
-        // ---- F-20: Input baselines for cameras (design §10.4) ----
+        // ---- F-20: Input baselines for cameras ----
         // Freelook freeze and gamepad right-stick orbit, plus d-pad zoom.
         private IEnumerator SuiteF20(RHCP_TestReport report)
         {
@@ -1030,8 +1030,8 @@ namespace QualeVo.RHCP.QA
             }
             Vector3 local = heliGo.transform.InverseTransformPoint(cam.transform.position);
             float lookDot = Vector3.Dot(cam.transform.forward, (heliGo.transform.position - cam.transform.position).normalized);
-            AddInvariant(s, "chaseBehind", local.z < -3f ? 1f : 0f, 1f, 0.5f);   // behind trans (local -Z)
-            AddInvariant(s, "chaseAbove", local.y > 1f ? 1f : 0f, 1f, 0.5f);     // above trans (local +Y)
+            AddInvariant(s, "chaseBehind", local.z < -3f ? 1f : 0f, 1f, 0.5f);   // behind the helicopter (local -Z)
+            AddInvariant(s, "chaseAbove", local.y > 1f ? 1f : 0f, 1f, 0.5f);     // above the helicopter (local +Y)
             AddInvariant(s, "chaseLooksAtTarget", lookDot > 0.7f ? 1f : 0f, 1f, 0.5f);
             // Camera's default field of view is 60°, so anything above 61° shows the chase camera
             // widened it with speed.
@@ -1967,7 +1967,7 @@ namespace QualeVo.RHCP.QA
             // The name has one-second resolution in UTC. File.WriteAllText replaces an existing
             // file, so two reports written in the same second share one file.
             string stamp = System.DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
-            string path = System.IO.Path.Combine(dir, stamp + "_phase12.json");
+            string path = System.IO.Path.Combine(dir, stamp + "_report.json");
             System.IO.File.WriteAllText(path, JsonUtility.ToJson(report, true));
             LastReportPath = path;
             Debug.Log("[RHCP QA] Report written: " + path);

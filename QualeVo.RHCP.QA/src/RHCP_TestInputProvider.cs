@@ -5,8 +5,8 @@ using UnityEngine;
 namespace QualeVo.RHCP.QA
 {
     /// <summary>
-    /// Scripted RHCP_IInputProvider implementation. Tests set <see cref="State"/> directly between
-    /// RHCP_InputManager.StepOnce calls; one-frame press bits are self-cleared by Consume so a
+    /// Scripted IRHCP_InputProvider implementation. Tests set <see cref="State"/> directly between
+    /// RHCP_InputManager ticks; one-frame press bits are self-cleared by Consume so a
     /// held flag doesn't repeat every frame.
     /// </summary>
     public class RHCP_TestInputProvider : IRHCP_InputProvider

@@ -46,7 +46,7 @@ namespace QualeVo.RHCP.QA
     [Serializable]
     public class RHCP_TestSuiteResult
     {
-        public string id;                       // e.g. "RHCP-T1"
+        public string id;                       // e.g. "F-01"
         public List<RHCP_TestMetric> metrics = new List<RHCP_TestMetric>();
         public string result;                   // "PASS", "FAIL", or "REGRESSED" (bootstrap drift)
         public string notes;

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace QualeVo.RHCP
 {
     /// Abstraction over a platform input source - keyboard/mouse/pad
-    /// (InputSystemProvider) or on-screen touch controls (mobile provider).
+    /// (RHCP_InputProvider_InputSystem) or on-screen touch controls (mobile provider).
     /// Providers translate their native inputs to RHCP_InputState.
     public interface IRHCP_InputProvider
     {

@@ -8,7 +8,7 @@ namespace QualeVo.RHCP.Mobile
 {
     /// <summary>
     /// Vertical on-screen input for <c>&lt;Gamepad&gt;/leftStick/y</c> (collective) — a tall bar
-    /// control driven by finger position (up is +1, matching <see cref="RHCP_GamepadInput.Collective"/>),
+    /// control driven by finger position (up is +1, matching <see cref="RHCP_InputState.collective"/>),
     /// optionally resending the held value every frame so the lever stays where the finger left it.
     /// The input target path is exposed through <see cref="controlPathInternal"/>.
     /// </summary>
